@@ -12,7 +12,7 @@ public class LevelDoorTrigger : MonoBehaviour
     public KarmaSystem karmaSystem;
     public PlyerController controller;
 
-    public MoveCamera cameraMove;
+    public CameraAnimator cameraMove;
 
     public SimpleLevelPanel levelPanel;
 

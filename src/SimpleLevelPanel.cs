@@ -16,6 +16,12 @@ public class SimpleLevelPanel : MonoBehaviour
         unlockedLevel = PlayerPrefs.GetInt(saveKey, 1); // По умолчанию 1
         
         UpdateButtons();
+
+        for (int i = 0; i < levelButtons.Length; i++)
+        {
+            int index = i;
+            levelButtons[i].onClick.AddListener(() => LoadLevel(index));
+        }
     }
     
     void UpdateButtons()
