@@ -48,6 +48,7 @@ public static class Program
         int frames = Math.Max(1, (int)Math.Round(seconds / Frame));
         for (int i = 0; i < frames && !EngineHost.HasQuit; i++) EngineHost.RunFrame(Frame);
         foreach (string key in keys) EngineHost.SetKey(key, false);
+        EngineHost.RunFrame(Frame);
     }
 
     private static void Click(string name)

@@ -87,19 +87,18 @@ public static class Scenes
         MakeButton("Menu", pause.pausePanel.transform, () => pause.GoToMenu(Menu));
 
         GameObject diePanel = Make("DiePanel", hud.transform);
-        diePanel.SetActive(false);
         MakeButton("Restart", diePanel.transform, () => saveScene.LoadScene(sceneName));
         MakeButton("NewGame", diePanel.transform, saveScene.NewGame);
 
         ShowPopup popup = hud.AddComponent<ShowPopup>();
         popup.popupPanel = Make("KarmaPopup", hud.transform);
-        popup.popupPanel.SetActive(false);
 
         GameObject pickUpPrompt = Make("PickUpPrompt", hud.transform);
         GameObject pickUpIcon = Make("PickUpIcon", hud.transform);
         GameObject doorPrompt = Make("DoorPrompt", hud.transform);
         Panels.Clear();
         Panels.AddRange(new[] { doorPrompt, pickUpPrompt, pickUpIcon, pause.pausePanel, diePanel, popup.popupPanel });
+        Panels.ForEach(panel => panel.SetActive(false));
 
         // Player
         player.AddComponent<Rigidbody>();
