@@ -42,31 +42,11 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None, W, A, S, D, E, Space, Escape, LeftShift, LeftControl, UpArrow, DownArrow, LeftArrow, RightArrow, Mouse0 }
+    public enum KeyCode { None, LeftShift, LeftControl }
 
     public static class Input
     {
-        static string Control(KeyCode key)
-        {
-            switch (key)
-            {
-                case KeyCode.W: return "w";
-                case KeyCode.A: return "a";
-                case KeyCode.S: return "s";
-                case KeyCode.D: return "d";
-                case KeyCode.E: return "e";
-                case KeyCode.Space: return "space";
-                case KeyCode.Escape: return "escape";
-                case KeyCode.LeftShift: return "leftShift";
-                case KeyCode.LeftControl: return "leftCtrl";
-                case KeyCode.UpArrow: return "upArrow";
-                case KeyCode.DownArrow: return "downArrow";
-                case KeyCode.LeftArrow: return "leftArrow";
-                case KeyCode.RightArrow: return "rightArrow";
-                case KeyCode.Mouse0: return "leftButton";
-                default: return "";
-            }
-        }
+        static string Control(KeyCode key) => key == KeyCode.LeftShift ? "leftShift" : key == KeyCode.LeftControl ? "leftCtrl" : "";
 
         static float Axis(string neg1, string neg2, string pos1, string pos2) =>
             (InputDevices.IsDown(pos1) || InputDevices.IsDown(pos2) ? 1f : 0f) - (InputDevices.IsDown(neg1) || InputDevices.IsDown(neg2) ? 1f : 0f);

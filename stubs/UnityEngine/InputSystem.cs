@@ -69,7 +69,7 @@ namespace UnityEngine.InputSystem
         internal Vector2 Evaluate()
         {
             if (parts == null) return Control(path);
-            if (!path.StartsWith("2DVector", StringComparison.OrdinalIgnoreCase) && !path.StartsWith("Dpad", StringComparison.OrdinalIgnoreCase)) return Vector2.zero;
+            if (!path.StartsWith("2DVector", StringComparison.OrdinalIgnoreCase)) return Vector2.zero;
             return new Vector2(Part("right") - Part("left"), Part("up") - Part("down"));
         }
 

@@ -51,8 +51,6 @@ namespace UnityEngine.UI
     {
         public class SliderEvent : UnityEvent<float> { }
         float current;
-        public float minValue { get; set; } = 0f;
-        public float maxValue { get; set; } = 1f;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public float value
@@ -60,7 +58,7 @@ namespace UnityEngine.UI
             get => current;
             set
             {
-                float v = System.Math.Min(System.Math.Max(value, minValue), maxValue);
+                float v = Mathf.Clamp01(value);
                 if (v == current) return;
                 current = v;
                 onValueChanged.Invoke(v);
