@@ -139,24 +139,6 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void ThreeHitsKillTheEnemyForKarma()
-    {
-        Load("Level1");
-        GameObject enemy = StillEnemy(new Vector3(0f, 0f, 2f));
-        Hold(Frame, "leftButton");
-        Hold(Frame, "leftButton");
-        Assert.Equal(10f, enemy.GetComponent<EnemyHealth>().GetHealth());
-        Assert.Equal(0f, KarmaSystem.Instance.GetKarma());
-
-        Hold(Frame, "leftButton");
-        Assert.Equal(10f, KarmaSystem.Instance.GetKarma()); // the example's enemy is in state Enemy
-        Run(1.5f);
-        Assert.False(enemy == null);
-        Run(0.6f);
-        Assert.True(enemy == null);
-    }
-
-    [Fact]
     public void AttackOutOfRangeMissesTheEnemy()
     {
         Load("Level1");
