@@ -185,7 +185,7 @@ public static class Scenes
         levelDoor.levelPanel = Make("LevelProgress").AddComponent<SimpleLevelPanel>();
     }
 
-    private static GameObject Make(string name, Transform parent = null, Vector3 localPosition = default(Vector3))
+    public static GameObject Make(string name, Transform parent = null, Vector3 localPosition = default(Vector3))
     {
         GameObject go = new GameObject(name);
         go.transform.SetParent(parent, false);
@@ -194,7 +194,7 @@ public static class Scenes
     }
 
     /// <summary>Adds a component and sets its serialized fields, given as name and value pairs.</summary>
-    private static T Add<T>(GameObject go, params object[] fields) where T : Component
+    public static T Add<T>(GameObject go, params object[] fields) where T : Component
     {
         T component = go.AddComponent<T>();
         for (int i = 0; i < fields.Length; i += 2)

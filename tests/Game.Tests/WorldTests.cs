@@ -20,7 +20,7 @@ public class WorldTests : GameTest
         {
             MakeFpPlayer(new Vector3(0f, 1f, 0f));
             hand = Make("Hand", Vector3.zero).transform;
-            Add<HandTargetSimple>(hand.gameObject, "cameraTransform", Camera.main.transform, "offset", new Vector3(0.3f, -0.2f, 0.5f));
+            Scenes.Add<HandTargetSimple>(hand.gameObject, "cameraTransform", Camera.main.transform, "offset", new Vector3(0.3f, -0.2f, 0.5f));
         });
         Transform cam = Camera.main.transform;
         Vector3 rest = cam.localPosition;
@@ -416,7 +416,7 @@ public class WorldTests : GameTest
             text = go.AddComponent<TextMeshProUGUI>();
             plain = Make("Plain", Vector3.zero, go.transform).AddComponent<TMP_Dropdown>();
             withPlaceholder = Make("Placeholder", Vector3.zero, go.transform).AddComponent<TMP_Dropdown>();
-            DropdownSample sample = Add<DropdownSample>(go, "text", text, "dropdownWithoutPlaceholder", plain, "dropdownWithPlaceholder", withPlaceholder);
+            DropdownSample sample = Scenes.Add<DropdownSample>(go, "text", text, "dropdownWithoutPlaceholder", plain, "dropdownWithPlaceholder", withPlaceholder);
             button = Make("Submit", Vector3.zero, go.transform).AddComponent<Button>();
             button.onClick.AddListener(sample.OnButtonClick);
         });
@@ -434,20 +434,7 @@ public class WorldTests : GameTest
         Load("Test");
     }
 
-    private static GameObject Make(string name, Vector3 localPosition, Transform parent = null)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = localPosition;
-        return go;
-    }
-
-    private static T Add<T>(GameObject go, params object[] fields) where T : Component
-    {
-        T component = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) EngineHost.SetField(component, (string)fields[i], fields[i + 1]);
-        return component;
-    }
+    private static GameObject Make(string name, Vector3 localPosition, Transform parent = null) => Scenes.Make(name, parent, localPosition);
 
     /// <summary>An FPCotnroler player with 100 health: controller, camera under a pivot, arms, both bobs.</summary>
     private static FPCotnroler MakeFpPlayer(Vector3 position)
@@ -462,14 +449,14 @@ public class WorldTests : GameTest
         GameObject arms = Make("Arms", new Vector3(0f, 0.4f, 0.3f), pivot);
         GameObject diePanel = Make("DiePanel", Vector3.zero);
         diePanel.SetActive(false);
-        FPCotnroler fp = Add<FPCotnroler>(player, "playerCamera", cam, "pivot", pivot);
+        FPCotnroler fp = Scenes.Add<FPCotnroler>(player, "playerCamera", cam, "pivot", pivot);
         fp.characterController = body;
         fp.canMove = true;
         fp.health = 100f;
         fp.DiePanel = diePanel;
         fp.audioSource = player.AddComponent<AudioSource>();
-        fp.headBob = Add<HeadBob>(cam, "cameraTransform", cam.transform);
-        fp.armsBob = Add<HeadBob>(arms, "cameraTransform", arms.transform);
+        fp.headBob = Scenes.Add<HeadBob>(cam, "cameraTransform", cam.transform);
+        fp.armsBob = Scenes.Add<HeadBob>(arms, "cameraTransform", arms.transform);
         fp.headBob.characterController = fp.armsBob.characterController = body;
         return fp;
     }
