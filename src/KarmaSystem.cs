@@ -68,6 +68,6 @@ public class KarmaSystem : MonoBehaviour
     private void ChangeKarma(float amount, string reason)
     {
         karma = Mathf.Clamp(karma + amount, -100f, 100f);
-        Debug.Log($"{reason}: karma {amount} -> {karma}");
+        Debug.Log($"{reason}: {amount:+0;-0} karma, now {karma}");
     }
 }
