@@ -42,7 +42,8 @@ public static class Program
         }
     }
 
-    private static void Hold(string[] keys, float seconds)
+    /// <summary>Holds the keys for the given seconds, then releases them and runs one more frame.</summary>
+    public static void Hold(string[] keys, float seconds)
     {
         foreach (string key in keys) EngineHost.SetKey(key, true);
         int frames = Math.Max(1, (int)Math.Round(seconds / Frame));

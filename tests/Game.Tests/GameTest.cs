@@ -43,13 +43,7 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>Holds the keys for the given seconds, then releases them and runs one more frame.</summary>
-    protected static void Hold(float seconds, params string[] keys)
-    {
-        foreach (string key in keys) EngineHost.SetKey(key, true);
-        Run(seconds);
-        foreach (string key in keys) EngineHost.SetKey(key, false);
-        Run(Frame);
-    }
+    protected static void Hold(float seconds, params string[] keys) => Program.Hold(keys, seconds);
 
     protected static T Find<T>() where T : Object => Object.FindFirstObjectByType<T>();
 
