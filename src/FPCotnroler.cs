@@ -164,7 +164,7 @@ public class FPCotnroler : MonoBehaviour
 
     private void HandleCrouch()
     {
-        var wantsToCrouch = crouchToggle ? Input.GetKeyDown(KeyCode.LeftControl) : Input.GetKey(KeyCode.LeftControl);
+        var wantsToCrouch = crouchToggle ? (crouching && !wantsToStand) != Input.GetKeyDown(KeyCode.LeftControl) : Input.GetKey(KeyCode.LeftControl);
 
         if (wantsToCrouch && characterController.isGrounded)
         {

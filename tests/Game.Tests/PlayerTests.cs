@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
 using Xunit;
-using Object = UnityEngine.Object;
 
 public class PlayerTests : GameTest
 {
@@ -268,8 +267,6 @@ public class PlayerTests : GameTest
         Assert.Equal(1f, fp.transform.position.y, 3);
     }
 
-    // The default toggle mode stands up again the frame after the press (see the report), so these
-    // use hold mode.
     [Fact]
     public void HoldingLeftCtrlCrouchesLowerSlowerAndWithoutJumping()
     {
@@ -290,24 +287,37 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void CrouchingPlayerStaysDownUnderALowCeiling()
+    public void TapsOfLeftCtrlToggleTheCrouchAndStandingWaitsForHeadroom()
     {
-        FPCotnroler fp = LoadWalker();
-        EngineHost.SetField(fp, "crouchToggle", false);
+        FPCotnroler fp = LoadWalker(); // toggle mode is the default
         fp.obstructionMask = 1;
-        EngineHost.SetKey("leftCtrl", true);
-        Run(0.3f);
+        Hold(Frame, "leftCtrl");
+        Run(1f);
+        Assert.True(fp.crouching);
+        Assert.Equal(1f, fp.characterController.height);
+        Hold(1f, "w");
+        Assert.Equal(3.5, fp.transform.position.z, 1); // crouch walk speed
+
         GameObject ceiling = new GameObject("Ceiling");
-        ceiling.transform.position = new Vector3(0f, 2.5f, 0f);
+        ceiling.transform.position = new Vector3(0f, 2.5f, 3.5f);
         ceiling.AddComponent<BoxCollider>().size = new Vector3(2f, 0.2f, 2f);
-        EngineHost.SetKey("leftCtrl", false);
-        Run(0.3f);
+        Hold(Frame, "leftCtrl"); // asks to stand under the ceiling
+        Run(0.5f);
         Assert.True(fp.crouching);
         Assert.Equal(1f, fp.characterController.height);
 
-        Object.Destroy(ceiling);
+        Hold(1f, "w"); // out from under it
         Run(0.3f);
         Assert.False(fp.crouching);
+        Assert.Equal(2f, fp.characterController.height);
+
+        Hold(Frame, "leftCtrl");
+        Run(0.5f);
+        Assert.True(fp.crouching);
+        Hold(Frame, "leftCtrl");
+        Run(0.5f);
+        Assert.False(fp.crouching);
+        Assert.Equal(2f, fp.characterController.height);
     }
 
     [Fact]
