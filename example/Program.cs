@@ -7,7 +7,9 @@ using UnityEngine.UI;
 /// <summary>
 /// Does the engine's part of starting the game: registers the scenes, loads the menu and plays frames
 /// of 1/60 s. Each input line is a step: "KEY... SECONDS" holds those keys that long, "click NAME"
-/// presses the button of that name. A status line follows each step.
+/// presses the button of that name, "slide NAME VALUE" sets that slider. A status line follows each
+/// step; a scene loaded by the step runs its starting frame first, as Unity starts a scene before the
+/// player can act on it.
 /// </summary>
 public static class Program
 {
@@ -18,7 +20,7 @@ public static class Program
         UnityEngine.Random.InitState(1);
         Scenes.Register();
         SceneManager.LoadScene(Scenes.Menu);
-        EngineHost.RunFrame(Frame);
+        RunFrame();
         Status();
         string line;
         while (!EngineHost.HasQuit && (line = Console.ReadLine()) != null)
@@ -29,13 +31,17 @@ public static class Program
             {
                 Click(line.Trim().Substring(5).Trim());
             }
+            else if (words[0] == "slide" && words.Length > 2 && float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+            {
+                Slide(string.Join(" ", words[1..^1]), value);
+            }
             else if (float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
             {
                 Hold(words[..^1], seconds);
             }
             else
             {
-                Console.WriteLine("Input: KEY... SECONDS (e.g. w leftShift 1.5), or click NAME");
+                Console.WriteLine("Input: KEY... SECONDS (e.g. w leftShift 1.5), click NAME, or slide NAME VALUE");
                 continue;
             }
             Status();
@@ -49,10 +55,11 @@ public static class Program
         int frames = Math.Max(1, (int)Math.Round(seconds / Frame));
         for (int i = 0; i < frames && !EngineHost.HasQuit; i++) EngineHost.RunFrame(Frame);
         foreach (string key in keys) EngineHost.SetKey(key, false);
-        EngineHost.RunFrame(Frame);
+        RunFrame();
     }
 
-    private static void Click(string name)
+    /// <summary>Presses the active button of that name, as a click would.</summary>
+    public static void Click(string name)
     {
         Button button = Scenes.Buttons.Find(b => b != null && b.name == name && b.gameObject.activeInHierarchy);
         if (button == null || !button.interactable)
@@ -61,7 +68,28 @@ public static class Program
             return;
         }
         button.onClick.Invoke();
+        RunFrame();
+    }
+
+    /// <summary>Sets the active slider of that name, as dragging it would.</summary>
+    public static void Slide(string name, float value)
+    {
+        Slider slider = Scenes.Sliders.Find(s => s != null && s.name == name && s.gameObject.activeInHierarchy);
+        if (slider == null)
+        {
+            Console.WriteLine($"No active slider '{name}'");
+            return;
+        }
+        slider.value = value;
+        RunFrame();
+    }
+
+    /// <summary>Runs one frame, then the starting frame of a scene that it loaded.</summary>
+    private static void RunFrame()
+    {
+        int loads = Scenes.Loads;
         EngineHost.RunFrame(Frame);
+        if (Scenes.Loads != loads) EngineHost.RunFrame(Frame);
     }
 
     private static void Status()

@@ -18,22 +18,26 @@ using UnityEngine.UI;
 public static class Scenes
 {
     public const string Menu = "Menu";
-    /// <summary>The names the code loads the level by: LevelManager's first level, NewGame's and level button 1's.</summary>
-    public static readonly string[] LevelNames = { "Level1", "SampleScene", "SampleScene 1" };
+    /// <summary>The names the code loads the level by: LevelManager's first level, NewGame's and the five level buttons'.</summary>
+    public static readonly string[] LevelNames = { "Level1", "SampleScene", "SampleScene 1", "SampleScene 2", "SampleScene 3", "SampleScene 4", "SampleScene 5" };
     private const int IgnoreRaycast = 2;
 
     /// <summary>Every button built, for the host's clicks.</summary>
     public static readonly List<Button> Buttons = new List<Button>();
+    /// <summary>Every slider built, for the host's slides.</summary>
+    public static readonly List<Slider> Sliders = new List<Slider>();
+    /// <summary>How many scenes have been built, so the host can let one it has just loaded start.</summary>
+    public static int Loads;
     /// <summary>The prompts and panels that the scripts show and hide, for the host's status line.</summary>
     public static readonly List<GameObject> Panels = new List<GameObject>();
     public static Door Door;
 
     public static void Register()
     {
-        EngineHost.RegisterScene(Menu, BuildMenu);
+        EngineHost.RegisterScene(Menu, () => { Loads++; BuildMenu(); });
         foreach (string name in LevelNames)
         {
-            EngineHost.RegisterScene(name, () => BuildLevel(name));
+            EngineHost.RegisterScene(name, () => { Loads++; BuildLevel(name); });
         }
     }
 
@@ -53,6 +57,7 @@ public static class Scenes
 
         GameObject sound = Make("SoundSettings");
         Slider slider = Make("Volume", sound.transform).AddComponent<Slider>();
+        Sliders.Add(slider);
         Button mute = MakeButton("Mute", sound.transform, null);
         Add<SoundSettings>(sound, "mixer", new AudioMixer(), "audioSlider", slider, "muteButton", mute, "toggleSprite", Make("MutedIcon", sound.transform));
     }
@@ -61,9 +66,6 @@ public static class Scenes
     {
         Make("KarmaSystem").AddComponent<KarmaSystem>();
         Make("HealthSystem").AddComponent<healthSystem>();
-        GameObject player = Make("Player");
-        player.tag = "Player";
-        Add<SaveManager>(Make("SaveManager"), "player", player);
         SaveSceneManager saveScene = Make("SaveSceneManager").AddComponent<SaveSceneManager>();
 
         // HUD
@@ -100,7 +102,10 @@ public static class Scenes
         Panels.AddRange(new[] { doorPrompt, pickUpPrompt, pickUpIcon, pause.pausePanel, diePanel, popup.popupPanel });
         Panels.ForEach(panel => panel.SetActive(false));
 
-        // Player
+        // Player, after the HUD, so the HUD has started when the player hands it the starting health.
+        GameObject player = Make("Player");
+        player.tag = "Player";
+        Add<SaveManager>(Make("SaveManager"), "player", player);
         player.AddComponent<Rigidbody>();
         player.AddComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
         Add<Animator>(player, "layerNames", new[] { "Base Layer", "Attack" });

@@ -81,6 +81,21 @@ public class HeartMonitor : MonoBehaviour
 
         if (health != lastHealth)
         {
+            if (health <= 0f)
+            {
+                isDead = true;
+                ClearPulses();
+                SpawnFlatline();
+            }
+            else if (health < lastHealth)
+            {
+                TriggerSpeedUp();
+                StartCoroutine(SpawnDamageSpikes());
+            }
+            else
+            {
+                UpdatePulseSprites();
+            }
             lastHealth = health;
         }
     }
@@ -96,7 +111,6 @@ public class HeartMonitor : MonoBehaviour
     public void SetHealth(float newHealth)
     {
         health = Mathf.Clamp(newHealth, 0f, 100f);
-        lastHealth = health;
 
     }
 

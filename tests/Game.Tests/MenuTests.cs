@@ -67,9 +67,9 @@ public class MenuTests : GameTest
             Assert.Equal(n <= 2, LevelButton(n).interactable);
             Assert.Equal(n <= 2 ? Color.white : Color.gray, LevelButton(n).GetComponent<Image>().color);
         }
-        Click("Level 1");
-        Run(Frame);
-        Assert.Equal("SampleScene 1", Scene);
+        Program.Click("Level 2"); // the example's click: the level it loads has started after it
+        Assert.Equal("SampleScene 2", Scene);
+        Assert.Equal("SampleScene 2", PlayerPrefs.GetString("LastLevel"));
     }
 
     [Fact]
@@ -141,7 +141,7 @@ public class MenuTests : GameTest
     {
         Load(Scenes.Menu);
         Slider slider = Find<Slider>();
-        slider.value = 0.5f;
+        Program.Slide("Volume", 0.5f);
         Assert.Equal(-6.02, Decibels(), 2); // 20·log10(0.5)
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("MasterVolume"));
 

@@ -70,6 +70,15 @@ public class WorldTests : GameTest
         Assert.Equal(0f, group.alpha);
     }
 
+    [Fact]
+    public void EnteringALevelAtLowHealthShowsTheOverlayWithoutAHit()
+    {
+        Load("Level1");
+        healthSystem.Instance.health = 10f;
+        Load("SampleScene");
+        Assert.True(Find<DamageOverlay>().GetComponent<CanvasGroup>().alpha >= 0.4f);
+    }
+
     // ---- HeartFill and HeartMonitor ----
 
     [Fact]
@@ -85,13 +94,37 @@ public class WorldTests : GameTest
     [Theory]
     [InlineData(51f, "calmPulse")]
     [InlineData(25f, "highPulse")]
-    [InlineData(0f, "nonePulse")]
     public void MonitorPulsesUseTheSpriteOfTheHealthBand(float health, string sprite)
     {
         Load("Level1");
         Find<HeartMonitor>().SetHealth(health);
         Run(2.5f); // the pulses drawn before scroll off
         AssertPulses(sprite);
+    }
+
+    [Fact]
+    public void HitSpeedsTheMonitorUpWithTallerSpikesARiseRedrawsItAndDeathFlatlinesIt()
+    {
+        Load("Level1");
+        HeartMonitor monitor = Find<HeartMonitor>();
+        Player.GetComponent<PlyerController>().TakeDamage(10f);
+        Run(0.5f);
+        Assert.Equal(2.5f, Field<float>(monitor, "currentSpeedMultiplier"));
+        Assert.Contains(monitor.GetComponentsInChildren<Image>(), p => p.rectTransform.sizeDelta.y == 80f * 1.8f);
+        Run(1.1f);
+        Assert.Equal(1f, Field<float>(monitor, "currentSpeedMultiplier"));
+
+        monitor.SetHealth(40f);
+        Run(0.5f);
+        monitor.SetHealth(45f); // a rise redraws every pulse in its band at once
+        Run(Frame);
+        AssertPulses("mediumPulse");
+        Assert.All(monitor.GetComponentsInChildren<Image>(), p => Assert.Equal(80f * 1.25f, p.rectTransform.sizeDelta.y));
+
+        Player.GetComponent<PlyerController>().TakeDamage(100f);
+        Run(Frame);
+        AssertPulses("flatline");
+        Assert.Single(monitor.GetComponentsInChildren<Image>());
     }
 
     [Fact]

@@ -36,6 +36,12 @@ namespace GameJam.PlayerController
             inputManager = GetComponent<InputManager>();
         }
 
+        private void Start()
+        {
+            // The heart and the monitor read the starting health themselves; the overlay is told it.
+            damageOverlay.UpdateHealth(healthSystem.Instance.health, 100f);
+        }
+
         private void OnEnable()
         {
             inputManager.OnAttackPressed += OnAttackPressed;
