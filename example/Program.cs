@@ -27,17 +27,18 @@ public static class Program
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
+            bool endsInNumber = float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float number);
             if (words[0] == "click")
             {
                 Click(line.Trim().Substring(5).Trim());
             }
-            else if (words[0] == "slide" && words.Length > 2 && float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+            else if (words[0] == "slide" && words.Length > 2 && endsInNumber)
             {
-                Slide(string.Join(" ", words[1..^1]), value);
+                Slide(string.Join(" ", words[1..^1]), number);
             }
-            else if (float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+            else if (endsInNumber)
             {
-                Hold(words[..^1], seconds);
+                Hold(words[..^1], number);
             }
             else
             {
