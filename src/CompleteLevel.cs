@@ -5,7 +5,7 @@ public class CompleteLevel : MonoBehaviour
     public SimpleLevelPanel levelPanel;
     private void OnTriggerEnter(Collider other)
     {
-        if (levelPanel != null)
+        if (other.CompareTag("Player") && levelPanel != null)
         {
             levelPanel.CompleteLevel();
             Debug.Log("Complete level");

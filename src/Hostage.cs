@@ -238,7 +238,7 @@ public class Hostage : MonoBehaviour
             if (NavMesh.SamplePosition(potentialPosition, out NavMeshHit navMeshHit, 2f, NavMesh.AllAreas))
             {
                 // Check if position is clear (no obstacles)
-                if (!Physics.CheckSphere(navMeshHit.position, 0.3f))
+                if (!Physics.CheckSphere(navMeshHit.position + Vector3.up * 0.5f, 0.3f))
                 {
                     return navMeshHit.position;
                 }
@@ -294,6 +294,8 @@ public class Hostage : MonoBehaviour
     {
         if (visualObject == null)
             gameObject.SetActive(active);
+        else
+            visualObject.SetActive(active);
     }
     
     void OnTriggerEnter(Collider other)

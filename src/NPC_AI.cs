@@ -144,6 +144,7 @@ public class NPC_AI : MonoBehaviour
             {
                 isAttacking = false;
                 agent.isStopped = false;
+                attackCol.gameObject.SetActive(false);
                 if (animator != null)
                 {
                     animator.SetBool(isAttackingParam, false);
@@ -226,7 +227,7 @@ public class NPC_AI : MonoBehaviour
             }
         }
 
-        else if (playerKarma >= -karmaFriendlyThreshold && wasConvertedByKarma && state != State.Normal)
+        else if (playerKarma >= karmaFriendlyThreshold && wasConvertedByKarma && state != State.Normal)
         {
             wasConvertedByKarma = false;
             isKarmaConverted = false;
@@ -268,6 +269,7 @@ public class NPC_AI : MonoBehaviour
     {
         yield return new WaitForSeconds(0.5f);
         animator.SetLayerWeight(animator.GetLayerIndex("Damage"), 0f);
+        if (agent.enabled) agent.isStopped = false;
     }
     
     void FindSafeRunDestination(Vector3 damageSource)

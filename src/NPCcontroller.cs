@@ -145,7 +145,7 @@ public class NPCcontroller : MonoBehaviour
         Vector3 dir = hostageTarget.position - headTransform.position;
         if (dir.magnitude > 0.1f)
         {
-            Quaternion lookRot = Quaternion.LookRotation(headTransform.parent.InverseTransformDirection(dir.normalized), Vector3.up);
+            Quaternion lookRot = Quaternion.LookRotation(headTransform.parent?.InverseTransformDirection(dir.normalized) ?? dir.normalized, Vector3.up);
             targetHeadRotation = Quaternion.RotateTowards(defaultHeadRotation, lookRot, 80f);
             RotateHead();
         }
@@ -324,7 +324,7 @@ public class NPCcontroller : MonoBehaviour
             if (hit.transform.CompareTag("Player"))
             {
                 isPlayerVisible = true;
-                Quaternion lookRot = Quaternion.LookRotation(headTransform.parent.InverseTransformDirection(dirToPlayer.normalized), Vector3.up);
+                Quaternion lookRot = Quaternion.LookRotation(headTransform.parent?.InverseTransformDirection(dirToPlayer.normalized) ?? dirToPlayer.normalized, Vector3.up);
                 targetHeadRotation = Quaternion.RotateTowards(defaultHeadRotation, lookRot, 80f);
             }
             else
@@ -381,6 +381,7 @@ public class NPCcontroller : MonoBehaviour
         isWaiting = true;
         waitTimer = Random.Range(minWaitTime, maxWaitTime);
         yield return new WaitForSeconds(waitTimer);
+        if (!isWaiting) yield break;
         isWaiting = false;
         SetNewDestination();
     }

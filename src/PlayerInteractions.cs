@@ -150,6 +150,7 @@ public class PlayerInteractions : MonoBehaviour
                     currentFill = 0f;
                     pickUpIcon.fillAmount = currentFill;
                 }
+                break;
             }
         }
         

@@ -323,7 +323,7 @@ public class SimpleNPC : MonoBehaviour
             {
                 isPlayerVisible = true;
                 targetHeadRotation = Quaternion.LookRotation(
-                    headTransform.parent.InverseTransformDirection(directionToPlayer.normalized),
+                    headTransform.parent?.InverseTransformDirection(directionToPlayer.normalized) ?? directionToPlayer.normalized,
                     Vector3.up);
                 targetHeadRotation = Quaternion.RotateTowards(defaultHeadRotation, targetHeadRotation, 80f);
             }
@@ -388,6 +388,7 @@ public class SimpleNPC : MonoBehaviour
         isWaiting = true;
         waitTimer = Random.Range(minWaitTime, maxWaitTime);
         yield return new WaitForSeconds(waitTimer);
+        if (!isWaiting) yield break;
         isWaiting = false;
         SetNewDestination();
     }

@@ -298,13 +298,18 @@ public class MenuTests : GameTest
             goal.transform.position = new Vector3(0f, 0f, 3f);
             goal.AddComponent<BoxCollider>().isTrigger = true;
             goal.AddComponent<CompleteLevel>().levelPanel = panel;
-            GameObject runner = new GameObject("Runner");
+            GameObject stone = new GameObject("Stone");
+            stone.AddComponent<SphereCollider>();
+            stone.AddComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 4f);
+            GameObject runner = new GameObject("Runner") { tag = "Player" };
+            runner.transform.position = new Vector3(0f, 0f, -4f);
             runner.AddComponent<SphereCollider>();
             runner.AddComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 4f);
         });
         Load("Finish");
+        Run(1f); // a stone passes through the goal first
         Assert.False(PlayerPrefs.HasKey("UnlockedLevel"));
-        Run(1.5f); // the runner passes through the goal
+        Run(1.5f); // then the player
         Assert.Equal(2, PlayerPrefs.GetInt("UnlockedLevel"));
     }
 

@@ -237,6 +237,15 @@ public class PlayerTests : GameTest
         Assert.False(input.Pause);
         Hold(Frame, "leftButton");
         Assert.Equal(1, pressed);
+
+        EngineHost.SetKey("leftButton", true); // an attack held into the pause, released during it
+        Run(Frame);
+        Hold(Frame, "escape");
+        EngineHost.SetKey("leftButton", false);
+        Run(Frame);
+        Click("Resume");
+        Assert.False(input.Attack);
+        Assert.Equal(0f, Player.GetComponent<Animator>().GetLayerWeight(1));
     }
 
     // Job 11: FPCotnroler.

@@ -158,8 +158,11 @@ public class WorldTests : GameTest
         Assert.False(hostage.gameObject.activeSelf);
         Assert.True(enemy.playerHasHostage);
 
+        GameObject floor = Make("Floor", new Vector3(0f, -0.45f, 24f)); // ground with its top just above y 0
+        floor.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 10f);
         Player.transform.position = new Vector3(0f, 0f, 24f);
         Hold(Frame, "e");
+        Assert.True(Vector3.Distance(hostage.transform.position, new Vector3(0f, 0f, 26f)) < 0.1f); // on the ground 2 m ahead
         Assert.Equal(Hostage.HostageState.IsNPC, hostage.state);
         Assert.True(hostage.isSaved && hostage.gameObject.activeSelf);
         Assert.Equal(20f, KarmaSystem.Instance.GetKarma());
@@ -190,6 +193,21 @@ public class WorldTests : GameTest
         Assert.False(hostage.isSaved);
         Assert.Equal(0f, KarmaSystem.Instance.GetKarma());
         Assert.Equal(hostage.darkColor, hostage.GetComponent<Renderer>().material.color);
+    }
+
+    [Fact]
+    public void AHostageWithAVisualHidesOnlyTheVisualWhileCarried()
+    {
+        Load("Level1");
+        Hostage hostage = Find<Hostage>();
+        hostage.visualObject = Make("Body", Vector3.zero, hostage.transform);
+        Player.transform.position = new Vector3(0f, 0f, 13.5f);
+        Hold(2.2f, "e");
+        Assert.Equal(Hostage.HostageState.PickedUp, hostage.state);
+        Assert.True(hostage.gameObject.activeSelf);
+        Assert.False(hostage.visualObject.activeSelf);
+        Hold(Frame, "e");
+        Assert.True(hostage.visualObject.activeSelf);
     }
 
     // ---- Door ----
@@ -244,15 +262,17 @@ public class WorldTests : GameTest
     {
         NPC_AI civilian = LoadNpcs()[0];
         Player.transform.position = new Vector3(0f, 0f, -10f);
-        // Below 35, Hostile() hands it back to Normal in the same frame (see the report).
+        // Below 35, Hostile() hands it back to Normal in the same frame.
         civilian.suspicion = 40f;
-        KarmaSystem.Instance.OnPlayerKillNPC();
-        KarmaSystem.Instance.OnPlayerKillNPC();
-        Run(Frame);
+        KarmaSystem.Instance.OnPlayerKillNPC(); // -20, the hostile threshold itself
+        Run(2 * Frame);
         Assert.Equal(State.Hostile, civilian.state);
         for (int i = 0; i < 3; i++) KarmaSystem.Instance.OnPlayerKillEnemy();
         Run(Frame);
-        Assert.Equal(-10f, KarmaSystem.Instance.GetKarma());
+        Assert.Equal(State.Hostile, civilian.state); // 10 is not yet friendly
+        KarmaSystem.Instance.OnPlayerKillEnemy();
+        Run(Frame);
+        Assert.Equal(20f, KarmaSystem.Instance.GetKarma());
         Assert.Equal(State.Normal, civilian.state);
     }
 
@@ -267,6 +287,18 @@ public class WorldTests : GameTest
         npc.TakeDamage(5f);
         Assert.Equal(after, npc.state);
         Assert.Equal(suspicion + suspicionGain, npc.suspicion, 3);
+    }
+
+    [Fact]
+    public void AHitStopsTheEnemyOnlyForAMoment()
+    {
+        Load("Level1");
+        NPC_AI enemy = Find<EnemyHealth>().GetComponent<NPC_AI>();
+        Player.transform.position = new Vector3(0f, 0f, 26f); // behind it, out of its sight
+        enemy.GetComponent<EnemyHealth>().TakeDamage(5f);
+        Assert.True(enemy.GetComponent<NavMeshAgent>().isStopped);
+        Run(0.6f);
+        Assert.False(enemy.GetComponent<NavMeshAgent>().isStopped);
     }
 
     [Fact]
@@ -290,6 +322,9 @@ public class WorldTests : GameTest
         Run(1.1f); // its attack cooldown counts from the level's start
         Assert.True(enemy.attackCol.gameObject.activeSelf);
         Assert.Equal(95f, healthSystem.Instance.health);
+        Player.transform.position = enemy.transform.position + enemy.transform.forward * 4f; // out of reach, in sight
+        Run(0.8f); // the attack ends
+        Assert.False(enemy.attackCol.gameObject.activeSelf);
     }
 
     // ---- EnemyHealth ----
@@ -329,11 +364,13 @@ public class WorldTests : GameTest
     // ---- NPCcontroller and SimpleNPC ----
 
     [Theory]
-    [InlineData(typeof(NPCcontroller))]
-    [InlineData(typeof(SimpleNPC))]
-    public void ZoneNpcWakesWhenThePlayerComesNearAndAttacksInItsZone(Type type)
+    [InlineData(typeof(NPCcontroller), true)]
+    [InlineData(typeof(SimpleNPC), true)]
+    [InlineData(typeof(NPCcontroller), false)] // the NPC, a root object, is its own head
+    [InlineData(typeof(SimpleNPC), false)]
+    public void ZoneNpcWakesWhenThePlayerComesNearAndAttacksInItsZone(Type type, bool head)
     {
-        Component npc = LoadZone(type);
+        Component npc = LoadZone(type, head);
         FPCotnroler player = Find<FPCotnroler>();
         Run(1f);
         Assert.True(npc.transform.position == Vector3.zero); // asleep while the player is 8 m off
@@ -530,8 +567,8 @@ public class WorldTests : GameTest
         return npc;
     }
 
-    /// <summary>A zone NPC (hostility 50, seeing all round) at the zone's centre, radius 6; the player 8 m off.</summary>
-    private static Component LoadZone(Type type)
+    /// <summary>A zone NPC (hostility 50, seeing all round, with a head child or none) at the zone's centre, radius 6; the player 8 m off.</summary>
+    private static Component LoadZone(Type type, bool head = true)
     {
         Component npc = null;
         LoadBuilt(() =>
@@ -541,7 +578,7 @@ public class WorldTests : GameTest
             go.AddComponent<NavMeshAgent>();
             npc = go.AddComponent(type);
             object[] fields = { "zoneCenter", Make("Zone", Vector3.zero).transform, "zoneRadius", 6f, "hostility", 50f,
-                "viewAngle", 360f, "headTransform", Make("Head", new Vector3(0f, 1.6f, 0f), go.transform).transform };
+                "viewAngle", 360f, "headTransform", head ? Make("Head", new Vector3(0f, 1.6f, 0f), go.transform).transform : null };
             for (int i = 0; i < fields.Length; i += 2) EngineHost.SetField(npc, (string)fields[i], fields[i + 1]);
         });
         return npc;

@@ -76,8 +76,9 @@ namespace GameJam.Manager
 
         private void onAttack(InputAction.CallbackContext context)
         {
-            // While Pause is true, attack input neither changes Attack nor raises either event.
-            if (!Pause)
+            // While Pause is true, a press neither changes Attack nor raises an event; a release
+            // still does, so an attack held into the pause does not stay pressed.
+            if (!Pause || context.canceled)
             {
                 Attack = context.ReadValueAsButton();
                 if (context.performed)

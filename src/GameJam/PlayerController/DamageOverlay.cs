@@ -142,11 +142,10 @@ namespace GameJam.PlayerController
             float flashAlpha = Mathf.Min(baseTargetAlpha + 0.2f, maxAlpha);
             
             // Quick flash up
-            while (elapsedTime < 0.3f)
+            while (elapsedTime < 1f)
             {
-                // elapsedTime is both the loop clock and the Lerp fraction, so the loop ends once
-                // the fraction passes 0.3. Alpha covers about 30% of the way to flashAlpha, which
-                // takes about 0.04 s with fadeInSpeed 5.
+                // elapsedTime is both the loop clock and the Lerp fraction, so alpha reaches
+                // flashAlpha in about 0.13 s with fadeInSpeed 5.
                 elapsedTime += Time.deltaTime * fadeInSpeed * 1.5f;
                 float alpha = Mathf.Lerp(startAlpha, flashAlpha, elapsedTime);
                 overlayCanvasGroup.alpha = alpha;
@@ -157,7 +156,7 @@ namespace GameJam.PlayerController
             elapsedTime = 0f;
             startAlpha = overlayCanvasGroup.alpha;
             
-            while (elapsedTime < 0.2f)
+            while (elapsedTime < 1f)
             {
                 elapsedTime += Time.deltaTime * fadeInSpeed;
                 float alpha = Mathf.Lerp(startAlpha, baseTargetAlpha, elapsedTime);
@@ -165,7 +164,7 @@ namespace GameJam.PlayerController
                 yield return null;
             }
             
-            // The settle loop stops at a fraction of about 0.2, so this sets the exact level.
+            // The settle loop ends just past a fraction of 1, so this sets the exact level.
             overlayCanvasGroup.alpha = baseTargetAlpha;
             
             // If not low health, start normal fade-out process
