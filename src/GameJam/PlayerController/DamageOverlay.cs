@@ -164,7 +164,7 @@ namespace GameJam.PlayerController
                 yield return null;
             }
             
-            // The settle loop ends just past a fraction of 1, so this sets the exact level.
+            // Lerp clamps its fraction at 1, so the settle loop has already reached this level.
             overlayCanvasGroup.alpha = baseTargetAlpha;
             
             // If not low health, start normal fade-out process
