@@ -126,10 +126,10 @@ public class FPCotnroler : MonoBehaviour
 
         if ((verticalInput || horizontalInput) && characterController.isGrounded)
         {
-            var muliplayer = crouching ? crouchMultiplayer : (isSprint ? runMultiplayer : 1f);
+            var multiplier = crouching ? crouchMultiplayer : (isSprint ? runMultiplayer : 1f);
             if (!playSound)
             {
-                StartCoroutine(PlayFootstepSound(muliplayer));
+                StartCoroutine(PlayFootstepSound(multiplier));
             }
         }
         moveDirection.y = previousYVelocity;

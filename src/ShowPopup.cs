@@ -13,10 +13,10 @@ public class ShowPopup:MonoBehaviour
         karmaSystem.popupPanel = popupPanel;
         if (karmaSystem.isShowPopup)
         {
-            StartCoroutine(ShowPopupL());
+            StartCoroutine(ShowPopupAfterDelay());
         }
     }
-    private IEnumerator ShowPopupL()
+    private IEnumerator ShowPopupAfterDelay()
     {
         yield return new WaitForSeconds(0.5f);
         popupPanel.SetActive(true);

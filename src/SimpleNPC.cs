@@ -200,8 +200,8 @@ public class SimpleNPC : MonoBehaviour
         {
             // Рассчитываем урон на основе враждебности (10-30)
             float damage = Mathf.Lerp(minDamage, maxDamage, hostility / 100f);
-            FPCotnroler player = this.player.GetComponent<FPCotnroler>();
-            player?.Damage(damage);
+            FPCotnroler playerController = player.GetComponent<FPCotnroler>();
+            playerController?.Damage(damage);
             lastAttackTime = Time.time;
             Debug.Log($"Damage {damage}");
         }

@@ -48,8 +48,8 @@ public class puaseScript : MonoBehaviour
 
             if (inputManager != null)
             {
-                // Every unpause path calls ResetAttack, both here and in Resume.
-                inputManager.ResetAttack();
+                // Every unpause path calls ResetPause, both here and in Resume.
+                inputManager.ResetPause();
             }
         }
     }
@@ -69,7 +69,7 @@ public class puaseScript : MonoBehaviour
 
         if (inputManager != null)
         {
-            inputManager.ResetAttack();
+            inputManager.ResetPause();
         }
     }
 

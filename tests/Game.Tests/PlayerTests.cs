@@ -233,7 +233,7 @@ public class PlayerTests : GameTest
         Assert.Equal(0, pressed);
         Assert.True(input.Pause);
 
-        Click("Resume"); // ResetAttack clears Pause
+        Click("Resume"); // ResetPause clears Pause
         Assert.False(input.Pause);
         Hold(Frame, "leftButton");
         Assert.Equal(1, pressed);

@@ -96,7 +96,7 @@ namespace GameJam.Manager
         {
             if (context.performed) // Only fire on press
             {
-                // Pause is only ever set true here, and only ResetAttack clears it.
+                // Pause is only ever set true here, and only ResetPause clears it.
                 Pause = true;
                 OnPausePressed?.Invoke();
             }
@@ -114,6 +114,6 @@ namespace GameJam.Manager
 
         private void OnDisable() => _currentMap.Disable();
 
-        public void ResetAttack() => Pause = false;
+        public void ResetPause() => Pause = false;
     }
 }
