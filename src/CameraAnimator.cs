@@ -165,7 +165,7 @@ public class CameraAnimator : MonoBehaviour
         isFinished = true;
 
         // Wait a bit, then show the object
-        yield return new UnityEngine.WaitForSeconds(showDelay);
+        yield return new WaitForSeconds(showDelay);
 
         if (objectToShow != null)
         {
@@ -177,8 +177,8 @@ public class CameraAnimator : MonoBehaviour
         Time.timeScale = 0f;
         
         // Optional: unlock cursor for UI interactions
-        UnityEngine.Cursor.lockState = CursorLockMode.None;
-        UnityEngine.Cursor.visible = true;
+        Cursor.lockState = CursorLockMode.None;
+        Cursor.visible = true;
         
         Debug.Log("Game paused - object displayed");
     }

@@ -201,8 +201,7 @@ public class FPCotnroler : MonoBehaviour
     {
         playSound = true;
         isSecondSound = !isSecondSound;
-        float t = timeBetweenStep * (soundMultiplier);
-        yield return new WaitForSeconds(t);
+        yield return new WaitForSeconds(timeBetweenStep * soundMultiplier);
         if (characterController.isGrounded)
         {
             var forwardMove = Mathf.Abs(Input.GetAxis("Vertical")) > 0.1f;

@@ -48,7 +48,7 @@ public class HeartMonitor : MonoBehaviour
 
     void Start()
     {
-        healthSystem = global::healthSystem.Instance;
+        healthSystem = healthSystem.Instance;
         SetHealth(healthSystem.health);
         container = GetComponent<RectTransform>();
         containerWidth = container.rect.width;

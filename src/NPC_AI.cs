@@ -197,7 +197,7 @@ public class NPC_AI : MonoBehaviour
             timer += Time.deltaTime;
             if (timer >= attSoundTimer)
             {
-                canPlayAttSound = true; ;
+                canPlayAttSound = true;
                 timer = 0f;
             }
         }

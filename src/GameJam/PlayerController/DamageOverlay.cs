@@ -147,8 +147,7 @@ namespace GameJam.PlayerController
                 // elapsedTime is both the loop clock and the Lerp fraction, so alpha reaches
                 // flashAlpha in about 0.13 s with fadeInSpeed 5.
                 elapsedTime += Time.deltaTime * fadeInSpeed * 1.5f;
-                float alpha = Mathf.Lerp(startAlpha, flashAlpha, elapsedTime);
-                overlayCanvasGroup.alpha = alpha;
+                overlayCanvasGroup.alpha = Mathf.Lerp(startAlpha, flashAlpha, elapsedTime);
                 yield return null;
             }
             
@@ -159,8 +158,7 @@ namespace GameJam.PlayerController
             while (elapsedTime < 1f)
             {
                 elapsedTime += Time.deltaTime * fadeInSpeed;
-                float alpha = Mathf.Lerp(startAlpha, baseTargetAlpha, elapsedTime);
-                overlayCanvasGroup.alpha = alpha;
+                overlayCanvasGroup.alpha = Mathf.Lerp(startAlpha, baseTargetAlpha, elapsedTime);
                 yield return null;
             }
             
