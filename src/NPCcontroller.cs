@@ -169,7 +169,7 @@ public class NPCcontroller : MonoBehaviour
 
         Vector3 dir = (zoneCenter.position - transform.position).normalized;
         UnityEngine.AI.NavMeshHit hit;
-        if (UnityEngine.AI.NavMesh.SamplePosition(zoneCenter.position - dir * (zoneRadius * 0.8f), out hit, zoneRadius, -1))
+        if (UnityEngine.AI.NavMesh.SamplePosition(zoneCenter.position - dir * (zoneRadius * 0.8f), out hit, zoneRadius, UnityEngine.AI.NavMesh.AllAreas))
         {
             agent.SetDestination(hit.position);
         }
@@ -274,7 +274,7 @@ public class NPCcontroller : MonoBehaviour
                 if (!Physics.CheckSphere(testPos, 0.5f))
                 {
                     UnityEngine.AI.NavMeshHit hit;
-                    if (UnityEngine.AI.NavMesh.SamplePosition(testPos, out hit, 1f, -1))
+                    if (UnityEngine.AI.NavMesh.SamplePosition(testPos, out hit, 1f, UnityEngine.AI.NavMesh.AllAreas))
                     {
                         return hit.position;
                     }
@@ -360,7 +360,7 @@ public class NPCcontroller : MonoBehaviour
             if (useZone && !IsInsideZone(randomPoint)) continue;
 
             UnityEngine.AI.NavMeshHit hit;
-            if (UnityEngine.AI.NavMesh.SamplePosition(randomPoint, out hit, zoneRadius, -1))
+            if (UnityEngine.AI.NavMesh.SamplePosition(randomPoint, out hit, zoneRadius, UnityEngine.AI.NavMesh.AllAreas))
             {
                 UnityEngine.AI.NavMeshPath path = new UnityEngine.AI.NavMeshPath();
                 if (agent.CalculatePath(hit.position, path) &&
