@@ -36,7 +36,7 @@ public class MenuTests : GameTest
         Scenes.Register();
     }
 
-    // Job 1: menu.
+    // ---- Menu ----
     [Fact]
     public void PlayResumesTheLastLevelLoadSceneLoadsAndExitQuits()
     {
@@ -56,7 +56,7 @@ public class MenuTests : GameTest
         Assert.True(EngineHost.HasQuit);
     }
 
-    // Job 2: level select.
+    // ---- Level select ----
     [Fact]
     public void LevelButtonsFollowSavedProgressAndLoadTheirScene()
     {
@@ -104,7 +104,7 @@ public class MenuTests : GameTest
         Assert.False(LevelButton(2).interactable);
     }
 
-    // Job 3: SaveSceneManager.
+    // ---- SaveSceneManager ----
     [Fact]
     public void LevelIsRecordedAndRestartResetsKarmaHealthCursorAndTime()
     {
@@ -135,7 +135,7 @@ public class MenuTests : GameTest
         Assert.Equal("SampleScene", Scene);
     }
 
-    // Job 4: sound settings.
+    // ---- Sound settings ----
     [Fact]
     public void VolumeSliderSetsTheMixerInDecibelsAndMuteKeepsTheLevel()
     {
@@ -204,7 +204,7 @@ public class MenuTests : GameTest
         Assert.Equal(-2.5, Decibels(), 1); // 20·log10(0.75)
     }
 
-    // Job 5: pause.
+    // ---- Pause ----
     [Fact]
     public void EscapePausesAndResumeButtonContinues()
     {
@@ -255,7 +255,7 @@ public class MenuTests : GameTest
         Assert.True(EngineHost.HasQuit);
     }
 
-    // Job 7: level exit.
+    // ---- Level exit ----
     [Fact]
     public void ExitCompletesTheLevelChargesForTheHostageAndReturnsToMenu()
     {
@@ -313,7 +313,7 @@ public class MenuTests : GameTest
         Assert.Equal(2, PlayerPrefs.GetInt("UnlockedLevel"));
     }
 
-    // Job 8: karma popup.
+    // ---- Karma popup ----
     [Fact]
     public void KarmaPopupShowsHalfASecondIntoTheLevelAfterLeavingTheHostage()
     {

@@ -68,7 +68,7 @@ public class PlayerTests : GameTest
 
     private static Transform Pitch(FPCotnroler fp) => Field<GameObject>(fp, "playerCamera").transform;
 
-    // Job 6: checkpoints.
+    // ---- Checkpoints ----
     [Fact]
     public void SavePointStoresTheCheckpointAndTheNextSessionStartsThere()
     {
@@ -110,7 +110,7 @@ public class PlayerTests : GameTest
         Assert.False(PlayerPrefs.HasKey("SaveX"));
     }
 
-    // Job 9: PlyerController.
+    // ---- PlyerController ----
     [Fact]
     public void WKeyWalksThePlayerForward()
     {
@@ -197,7 +197,7 @@ public class PlayerTests : GameTest
         Assert.True(Player.transform.position.z > z + 0.5f);
     }
 
-    // Job 10: InputManager.
+    // ---- InputManager ----
     [Fact]
     public void InputManagerMirrorsActionsAndRaisesAttackEvents()
     {
@@ -248,7 +248,7 @@ public class PlayerTests : GameTest
         Assert.Equal(0f, Player.GetComponent<Animator>().GetLayerWeight(1));
     }
 
-    // Job 11: FPCotnroler.
+    // ---- FPCotnroler ----
     [Fact]
     public void FPControllerWalksForwardWithW()
     {
