@@ -136,7 +136,6 @@ namespace UnityEngine.InputSystem
         internal static void ResetEnabledMaps()
         {
             foreach (var map in enabledMaps.ToArray()) map.Disable();
-            enabledMaps.Clear();
         }
     }
 
