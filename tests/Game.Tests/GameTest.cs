@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -52,13 +51,5 @@ public abstract class GameTest : IDisposable
     protected static void Click(string name) => Scenes.Buttons.Find(b => b != null && b.name == name && b.gameObject.activeInHierarchy).onClick.Invoke();
 
     /// <summary>Reads a private field of a script.</summary>
-    protected static T Field<T>(object target, string name)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null) return (T)field.GetValue(target);
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
-    }
+    protected static T Field<T>(Component target, string name) => (T)EngineHost.GetField(target, name);
 }
