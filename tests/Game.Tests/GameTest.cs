@@ -19,9 +19,15 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Path.Combine(Path.GetTempPath(), $"game-tests-{Environment.ProcessId}.prefs"));
-        EngineHost.Reset();
+        Restart();
         PlayerPrefs.DeleteAll();
         UnityEngine.Random.InitState(1);
+    }
+
+    /// <summary>Starts the game anew: the engine forgets everything but the prefs saved to disk.</summary>
+    protected static void Restart()
+    {
+        EngineHost.Reset();
         Scenes.Register();
     }
 
@@ -33,6 +39,13 @@ public abstract class GameTest : IDisposable
         SceneManager.LoadScene(scene);
         Run(Frame);
         Run(Frame);
+    }
+
+    /// <summary>Loads a scene that build makes.</summary>
+    protected static void LoadBuilt(Action build)
+    {
+        EngineHost.RegisterScene("Test", build);
+        Load("Test");
     }
 
     /// <summary>Runs frames of 1/60 s for the given seconds.</summary>
@@ -48,8 +61,36 @@ public abstract class GameTest : IDisposable
 
     protected static GameObject Player => GameObject.FindGameObjectWithTag("Player");
 
+    protected static GameObject Panel(string name) => Scenes.Panels.Find(p => p != null && p.name == name);
+
     protected static void Click(string name) => Scenes.Buttons.Find(b => b != null && b.name == name && b.gameObject.activeInHierarchy).onClick.Invoke();
 
     /// <summary>Reads a private field of a script.</summary>
     protected static T Field<T>(Component target, string name) => (T)EngineHost.GetField(target, name);
+
+    /// <summary>An FPCotnroler player: its body the pivot, a main camera child with the arms under it, both bobs, two step sounds.</summary>
+    protected static FPCotnroler MakeFpPlayer(Vector3 position, float health)
+    {
+        GameObject player = Scenes.Make("FPPlayer", null, position);
+        player.tag = "Player";
+        CharacterController body = player.AddComponent<CharacterController>();
+        GameObject cam = Scenes.Make("Camera", player.transform, new Vector3(0f, 0.6f, 0f));
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+        GameObject arms = Scenes.Make("Arms", cam.transform);
+        GameObject diePanel = Scenes.Make("DiePanel");
+        diePanel.SetActive(false);
+        FPCotnroler fp = Scenes.Add<FPCotnroler>(player, "playerCamera", cam, "pivot", player.transform);
+        fp.characterController = body;
+        fp.canMove = true;
+        fp.health = health;
+        fp.DiePanel = diePanel;
+        fp.audioSource = player.AddComponent<AudioSource>();
+        fp.stepSound = new AudioClip { name = "step1" };
+        fp.stepSound2 = new AudioClip { name = "step2" };
+        fp.headBob = Scenes.Add<HeadBob>(cam, "cameraTransform", cam.transform);
+        fp.armsBob = Scenes.Add<HeadBob>(arms, "cameraTransform", arms.transform);
+        fp.headBob.characterController = fp.armsBob.characterController = body;
+        return fp;
+    }
 }

@@ -10,8 +10,6 @@ public class MenuTests : GameTest
 {
     private static string Scene => SceneManager.GetActiveScene().name;
 
-    private static GameObject Panel(string name) => Scenes.Panels.Find(p => p != null && p.name == name);
-
     private static Button LevelButton(int n) => Scenes.Buttons.Find(b => b != null && b.name == "Level " + n);
 
     private static GameObject MutedIcon => Field<GameObject>(Find<SoundSettings>(), "toggleSprite");
@@ -27,13 +25,6 @@ public class MenuTests : GameTest
     {
         Player.GetComponent<PlyerController>().TeleportTo(new Vector3(0f, 0f, 28f));
         Hold(0.5f, "w");
-    }
-
-    /// <summary>Starts the game anew: the engine forgets everything but the prefs saved to disk.</summary>
-    private static void Restart()
-    {
-        EngineHost.Reset();
-        Scenes.Register();
     }
 
     // ---- Menu ----
@@ -291,7 +282,7 @@ public class MenuTests : GameTest
     [Fact]
     public void CompleteLevelTriggerUnlocksTheNextLevelOnce()
     {
-        EngineHost.RegisterScene("Finish", () =>
+        LoadBuilt(() =>
         {
             SimpleLevelPanel panel = new GameObject("Panel").AddComponent<SimpleLevelPanel>();
             GameObject goal = new GameObject("Goal");
@@ -306,7 +297,6 @@ public class MenuTests : GameTest
             runner.AddComponent<SphereCollider>();
             runner.AddComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 4f);
         });
-        Load("Finish");
         Run(1f); // a stone passes through the goal first
         Assert.False(PlayerPrefs.HasKey("UnlockedLevel"));
         Run(1.5f); // then the player

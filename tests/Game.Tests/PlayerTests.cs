@@ -7,14 +7,6 @@ using Xunit;
 
 public class PlayerTests : GameTest
 {
-    private static GameObject Panel(string name) => Scenes.Panels.Find(p => p != null && p.name == name);
-
-    private static void Restart()
-    {
-        EngineHost.Reset();
-        Scenes.Register();
-    }
-
     /// <summary>Puts the example's enemy at a spot facing the player, with its AI and agent off.</summary>
     private static GameObject StillEnemy(Vector3 position)
     {
@@ -26,44 +18,12 @@ public class PlayerTests : GameTest
         return enemy;
     }
 
-    /// <summary>A player built as FPCotnroler expects: camera child, body as pivot, steps, two head bobs.</summary>
+    /// <summary>A walker with 30 health, standing on the ground.</summary>
     private static FPCotnroler LoadWalker()
     {
         FPCotnroler fp = null;
-        EngineHost.RegisterScene("Walker", () =>
-        {
-            GameObject player = new GameObject("Player") { tag = "Player" };
-            player.transform.position = new Vector3(0f, 1f, 0f);
-            CharacterController cc = player.AddComponent<CharacterController>();
-            GameObject cam = new GameObject("Camera");
-            cam.transform.SetParent(player.transform, false);
-            cam.transform.localPosition = new Vector3(0f, 0.6f, 0f);
-            GameObject arms = new GameObject("Arms");
-            arms.transform.SetParent(cam.transform, false);
-            fp = player.AddComponent<FPCotnroler>();
-            fp.characterController = cc;
-            fp.canMove = true;
-            fp.health = 30f;
-            fp.audioSource = player.AddComponent<AudioSource>();
-            fp.stepSound = new AudioClip { name = "step1" };
-            fp.stepSound2 = new AudioClip { name = "step2" };
-            fp.headBob = Bob(cam, cc);
-            fp.armsBob = Bob(arms, cc);
-            fp.DiePanel = new GameObject("DiePanel");
-            fp.DiePanel.SetActive(false);
-            EngineHost.SetField(fp, "playerCamera", cam);
-            EngineHost.SetField(fp, "pivot", player.transform);
-        });
-        Load("Walker");
+        LoadBuilt(() => fp = MakeFpPlayer(new Vector3(0f, 1f, 0f), 30f));
         return fp;
-    }
-
-    private static HeadBob Bob(GameObject target, CharacterController cc)
-    {
-        HeadBob bob = target.AddComponent<HeadBob>();
-        EngineHost.SetField(bob, "cameraTransform", target.transform);
-        bob.characterController = cc;
-        return bob;
     }
 
     private static Transform Pitch(FPCotnroler fp) => Field<GameObject>(fp, "playerCamera").transform;

@@ -18,7 +18,7 @@ public class WorldTests : GameTest
         Transform hand = null;
         LoadBuilt(() =>
         {
-            MakeFpPlayer(new Vector3(0f, 1f, 0f));
+            MakeFpPlayer(new Vector3(0f, 1f, 0f), 100f);
             hand = Make("Hand", Vector3.zero).transform;
             Scenes.Add<HandTargetSimple>(hand.gameObject, "cameraTransform", Camera.main.transform, "offset", new Vector3(0.3f, -0.2f, 0.5f));
         });
@@ -498,38 +498,7 @@ public class WorldTests : GameTest
 
     // ---- Builders ----
 
-    private static void LoadBuilt(Action build)
-    {
-        EngineHost.RegisterScene("Test", build);
-        Load("Test");
-    }
-
     private static GameObject Make(string name, Vector3 localPosition, Transform parent = null) => Scenes.Make(name, parent, localPosition);
-
-    /// <summary>An FPCotnroler player with 100 health: controller, camera under a pivot, arms, both bobs.</summary>
-    private static FPCotnroler MakeFpPlayer(Vector3 position)
-    {
-        GameObject player = Make("FPPlayer", position);
-        player.tag = "Player";
-        CharacterController body = player.AddComponent<CharacterController>();
-        Transform pivot = Make("Pivot", Vector3.zero, player.transform).transform;
-        GameObject cam = Make("Camera", new Vector3(0f, 0.6f, 0f), pivot);
-        cam.tag = "MainCamera";
-        cam.AddComponent<Camera>();
-        GameObject arms = Make("Arms", new Vector3(0f, 0.4f, 0.3f), pivot);
-        GameObject diePanel = Make("DiePanel", Vector3.zero);
-        diePanel.SetActive(false);
-        FPCotnroler fp = Scenes.Add<FPCotnroler>(player, "playerCamera", cam, "pivot", pivot);
-        fp.characterController = body;
-        fp.canMove = true;
-        fp.health = 100f;
-        fp.DiePanel = diePanel;
-        fp.audioSource = player.AddComponent<AudioSource>();
-        fp.headBob = Scenes.Add<HeadBob>(cam, "cameraTransform", cam.transform);
-        fp.armsBob = Scenes.Add<HeadBob>(arms, "cameraTransform", arms.transform);
-        fp.headBob.characterController = fp.armsBob.characterController = body;
-        return fp;
-    }
 
     /// <summary>A civilian 3 m in front of the player facing it, and one 10 m off inside a dark zone.</summary>
     private static NPC_AI[] LoadNpcs()
@@ -573,7 +542,7 @@ public class WorldTests : GameTest
         Component npc = null;
         LoadBuilt(() =>
         {
-            MakeFpPlayer(new Vector3(0f, 1f, -8f));
+            MakeFpPlayer(new Vector3(0f, 1f, -8f), 100f);
             GameObject go = Make("ZoneNpc", Vector3.zero);
             go.AddComponent<NavMeshAgent>();
             npc = go.AddComponent(type);
